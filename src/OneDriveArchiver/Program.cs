@@ -32,8 +32,9 @@ namespace OneDriveArchiver
                     string outputFolder = args.Length == 1 ? Path.GetFullPath(".") : args[1];
                     DateTime startDate = DateTime.Now;
 
-                    string folderToProcess = Path.GetFullPath(args[0]);
-                    if (folderToProcess != outputFolder)
+                    // both full, with one trailing separator: a target that is the source or lies inside it holds earlier archives
+                    string folderToProcess = Path.GetFullPath(args[0] + Path.DirectorySeparatorChar);
+                    if (Path.GetFullPath(outputFolder + Path.DirectorySeparatorChar).StartsWith(folderToProcess, StringComparison.Ordinal) == false)
                     {
                         Console.WriteLine("Detected path to be different from backup path. So using recursion.");
                         recursionNeeded = true; // means we can use recursion.

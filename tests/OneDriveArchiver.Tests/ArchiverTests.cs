@@ -73,6 +73,9 @@ namespace OneDriveArchiver.Tests
             string nested = MakeFile(Path.Combine(source, "sub"), "nested.txt", "nested");
 
             Run(source, ".");
+            // the same folder in another form, or a target inside it, holds the earlier archives too
+            Run(source, source + Path.DirectorySeparatorChar, ".");
+            Run(source, ".", "2019");
 
             Assert.True(File.Exists(Archived(source, "top.txt")));
             Assert.False(File.Exists(top));
