@@ -56,11 +56,9 @@ namespace OneDriveArchiver
 
         public static void ProcessFilesForDirectory(string currentDirectoryWithFiles, string appName, string targetPath, bool needsRecursion)
         {
-            string[] directories;
             if (needsRecursion)
             {
-                directories = Directory.GetDirectories(currentDirectoryWithFiles);
-                foreach (string directory in directories)
+                foreach (string directory in Directory.GetDirectories(currentDirectoryWithFiles))
                 {
                     ProcessFilesForDirectory(directory, appName, targetPath, true); // recursion
                 }
