@@ -30,7 +30,7 @@ namespace OneDriveArchiver
                     Console.WriteLine("OneDriverArchiver: starting up...");
 
                     string outputFolder = args.Length == 1 ? Path.GetFullPath(".") : args[1];
-                    DateTime startDate = DateTime.Now;
+                    DateTime startTime = DateTime.Now;
 
                     // both full, with one trailing separator: a target that is the source or lies inside it holds earlier archives
                     string folderToProcess = Path.GetFullPath(args[0] + Path.DirectorySeparatorChar);
@@ -45,7 +45,7 @@ namespace OneDriveArchiver
                     }
                     IoHelper.ProcessFilesForDirectory(args[0], "OneDriverArchiver", outputFolder, recursionNeeded);
                     DateTime endTime = DateTime.Now;
-                    TimeSpan timeSpan = endTime - startDate;
+                    TimeSpan timeSpan = endTime - startTime;
                     Console.WriteLine("OneDriverArchiver: " + "Processing completed.\nOneDriverArchiver: " + "Processing time = " + timeSpan.ToString());
                     Console.WriteLine("OneDriverArchiver: " + "Number of files = " + IoHelper.ProcessedFiles.ToString() + ".");
                 }
